@@ -584,12 +584,16 @@ namespace KIgNgrafBD
         }
         /// <summary>
         /// Both values are saved so that InicializaServer can build the same channel again after a
-        /// connection loss.
+        /// connection loss. The previous channel is closed, or aborted where Close fails on a lost
+        /// connection.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                try { ((System.ServiceModel.IClientChannel)com).Close(); }
+                catch (System.ServiceModel.CommunicationException) { ((System.ServiceModel.IClientChannel)com).Abort(); }
             com = new KactusDiscovery.ServiceWrapper<KIgNgrafBD.ServiceReference.IKIgNgrafWCF>(valueA, valueB).Channel;
 
         }
