@@ -13,7 +13,7 @@ namespace KIgNgrafBD
         /// <summary>
         /// Must be called before any other member, because it builds the channel they all use.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
 
         /// <summary>

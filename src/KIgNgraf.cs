@@ -24,8 +24,8 @@ namespace KIgNgrafBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Appended straight after the exception type name on timeouts, with no separator between
@@ -575,7 +575,7 @@ namespace KIgNgrafBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_host, g_port);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
             {
@@ -587,14 +587,14 @@ namespace KIgNgrafBD
         /// connection loss. The previous channel is closed, or aborted where Close fails on a lost
         /// connection.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 try { ((System.ServiceModel.IClientChannel)com).Close(); }
                 catch (System.ServiceModel.CommunicationException) { ((System.ServiceModel.IClientChannel)com).Abort(); }
-            com = new KactusDiscovery.ServiceWrapper<KIgNgrafBD.ServiceReference.IKIgNgrafWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KIgNgrafBD.ServiceReference.IKIgNgrafWCF>(host, port).Channel;
 
         }
 
