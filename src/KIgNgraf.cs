@@ -50,9 +50,9 @@ namespace KIgNgrafBD
 
                 return retorno;
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -109,9 +109,9 @@ namespace KIgNgrafBD
                 Params = "";
                 return retorno;
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -151,9 +151,9 @@ namespace KIgNgrafBD
             {
                 return com.AS_DataRequest(ProviderName, arrParam);
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -178,9 +178,9 @@ namespace KIgNgrafBD
             {
                 return com.AS_GetProviderNames();
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -205,9 +205,9 @@ namespace KIgNgrafBD
             {
                 return com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -232,9 +232,9 @@ namespace KIgNgrafBD
             {
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -259,9 +259,9 @@ namespace KIgNgrafBD
             {
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -296,9 +296,9 @@ namespace KIgNgrafBD
                 p_data_out = pDataOUT;
                 return retval;
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -348,9 +348,9 @@ namespace KIgNgrafBD
                 pDataOUT = objDataOut;
                 return retorno;
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -378,9 +378,9 @@ namespace KIgNgrafBD
             {
                 return com.BuscarFechaServidor();
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -405,9 +405,9 @@ namespace KIgNgrafBD
             {
                 com.ActualizarSalidas(pStCodProg);
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -437,9 +437,9 @@ namespace KIgNgrafBD
                 com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
                 pDataOUT = pDataOut;
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -475,9 +475,9 @@ namespace KIgNgrafBD
                 retorno = com.GenerarRMT(pDataIn);
                 return retorno;
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -506,9 +506,9 @@ namespace KIgNgrafBD
                 pDataIn = (object[])pDataIN;
                 com.AsignaEmpresa(pDataIn);
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
@@ -542,9 +542,9 @@ namespace KIgNgrafBD
                 pDataOUT = pDataOut;
                 return retorno;
             }
-            catch (System.ServiceModel.FaultException xx)
+            catch (System.ServiceModel.FaultException ex)
             {
-                COMException exception = new COMException(xx.Message);
+                COMException exception = new COMException(ex.Message);
                 throw exception;
             }
             catch (System.ServiceModel.CommunicationException ex)
