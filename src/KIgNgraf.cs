@@ -55,7 +55,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // The retry runs inside the catch block. If the retry fails too, the clauses below
                 // do not catch it, and the exception reaches the caller as it was thrown.
@@ -114,7 +114,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParam, ref OwnerData);
@@ -156,7 +156,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, arrParam);
@@ -183,7 +183,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -210,7 +210,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -237,7 +237,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -264,7 +264,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
@@ -353,7 +353,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
 
@@ -383,7 +383,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.BuscarFechaServidor();
@@ -410,7 +410,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 com.ActualizarSalidas(pStCodProg);
@@ -442,7 +442,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 // The cast is repeated because arrPrograma from the try block is out of scope
@@ -480,7 +480,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 pDataIn = (object[])pDataIN;
@@ -511,7 +511,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 pDataIn = (object[])pDataIN;
@@ -547,7 +547,7 @@ namespace KIgNgrafBD
                 COMException exception = new COMException(ex.Message);
                 throw exception;
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 pDataIn = (object[])pDataIN;
