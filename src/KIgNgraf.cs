@@ -466,14 +466,12 @@ namespace KIgNgrafBD
         public int GenerarRMT(object pDataIN)
         {
             object[] pDataIn;
-            int retorno;
             try
             {
                 // A value that is not an array becomes a COMException through the final catch
                 // clause.
                 pDataIn = (object[])pDataIN;
-                retorno = com.GenerarRMT(pDataIn);
-                return retorno;
+                return com.GenerarRMT(pDataIn);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -484,8 +482,7 @@ namespace KIgNgrafBD
             {
                 InicializaServer();
                 pDataIn = (object[])pDataIN;
-                retorno = com.GenerarRMT(pDataIn);
-                return retorno;
+                return com.GenerarRMT(pDataIn);
             }
             catch (System.TimeoutException ex)
             {
