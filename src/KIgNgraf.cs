@@ -91,7 +91,7 @@ namespace KIgNgrafBD
 
             object[] arrParam;
 
-            if ((Params is object[]) && !(Params is System.DBNull))
+            if (Params is object[])
                 arrParam = (object[])Params;
             else
             {
